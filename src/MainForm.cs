@@ -657,9 +657,7 @@ namespace PlayInternetAudiobook
                 {
                     wmp.URL = url;
                     lblPlayNow.Text = "当前播放：" + lvi.Text;
-                    // This goes through the play button handler, which plays or pauses according
-                    // to the button caption.
-                    btnPlay_Click(btnPlay, new EventArgs());
+                    wmp.Ctlcontrols.play();
                 }
             }
             catch (Exception ex)
@@ -1250,7 +1248,7 @@ namespace PlayInternetAudiobook
                                     // This is a stall counter. On each pass (about 450 ms) where
                                     // the byte count has not grown past the last recorded value,
                                     // the count goes up by one.
-                                    if (df.PreDownloadBytes <= df.DownBytes)
+                                    if (df.DownBytes <= df.PreDownloadBytes)
                                     {
                                         df.NoDownloadChangeTime += 1;
                                     }
