@@ -1225,6 +1225,9 @@ namespace PlayInternetAudiobook
                                 if (df.Finish)
                                 {
                                     df = null;
+                                    // The row goes first, so checkDownFile never sees it without its
+                                    // download and starts it again.
+                                    lvDownList.Items.Remove(lvi);
                                     dictDownFile.Remove(id);
                                     string strFile = SoftConfig.DownLoadCompleteFilePath;
                                     if (File.Exists(strFile) && chkPlayWmv.Checked)
@@ -1236,7 +1239,6 @@ namespace PlayInternetAudiobook
                                         player.URL = strFile;
                                         player.controls.play();
                                     }
-                                    lvDownList.Items.Remove(lvi);
                                 }
                                 else
                                 {

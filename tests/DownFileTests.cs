@@ -42,6 +42,9 @@ namespace PlayInternetAudiobook.Tests
                         Assert.Equal(new[] { "山海奇谈-第001集", "未知", "0%", "等待中" }, Row(down.Items[0]));
 
                         Assert.True(App.WaitFor(() => down.Items.Count == 0, 20));
+                        // A finished row leaves with its download: none is started again.
+                        App.WaitFor(() => false, 1);
+                        Assert.Empty(app.Get<Dictionary<string, DownFile>>("dictDownFile"));
                         string folder = Path.Combine(SoftConfig.DownPath, "山海奇谈");
                         Assert.Equal(48000, new FileInfo(Path.Combine(folder, "山海奇谈-第001集.mp3")).Length);
                         Assert.Equal(64000, new FileInfo(Path.Combine(folder, "山海奇谈-第002集.mp3")).Length);
