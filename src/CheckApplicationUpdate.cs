@@ -30,11 +30,10 @@ namespace PlayInternetAudiobook
                     List<string> _vlist = SoftConfig.getDetailDataByRegex(SoftConfig.ApplicationUpdateVersionRegex, _t);
                     if (_vlist.Count > 0)
                     {
-                        // Versions are compared as integers after the dots are removed. For
-                        // example, "1.2.10" becomes 1210 and "1.3" becomes 13, so both sides need
-                        // the same number of parts for the comparison to hold.
-                        int _t1 = int.Parse(_vlist[0].Replace(".", ""));
-                        int _t2 = int.Parse(version.Replace(".", ""));
+                        // Versions are compared part by part as numbers, so "2.0" is newer than
+                        // "1.10".
+                        Version _t1 = new Version(_vlist[0]);
+                        Version _t2 = new Version(version);
                         _result = _t1 > _t2;
                     }
                 }
@@ -42,7 +41,7 @@ namespace PlayInternetAudiobook
             catch (Exception ex)
             {
                 // Any failure counts as "no update", for example a non-numeric version, which
-                // makes int.Parse throw.
+                // makes new Version throw.
                 Log.ErrorLog("判断是否需要更新程序错误：" + ex.Message);
                 _result = false;
             }

@@ -59,7 +59,9 @@ namespace PlayInternetAudiobook
             string _str = "";
             try
             {
-                fs = new FileStream(filePath, FileMode.Open);
+                // Read access that shares writing, so a read-only file or one another process
+                // holds open for writing can still be read.
+                fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 sr = new StreamReader(fs, Encoding.UTF8);
                 _str = sr.ReadToEnd();
             }

@@ -759,11 +759,16 @@ namespace PlayInternetAudiobook
                 for (int i = 0; i < lvFileList.SelectedItems.Count; i++)
                 {
                     ListViewItem lvi = lvFileList.SelectedItems[i];
-                    ListViewItem lviPlay = new ListViewItem(lvi.Text);
-                    string[] split = lvi.Tag.ToString().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
-                    // A play list tag holds just the url that setPlayUrl later resolves.
-                    lviPlay.Tag = split[1];
-                    lvPlayList.Items.Add(lviPlay);
+                    // Rows are de-duplicated by their display text, which SavePlayDownList uses as
+                    // the key.
+                    if (getListViewItemByText(lvPlayList, lvi.Text) == null)
+                    {
+                        ListViewItem lviPlay = new ListViewItem(lvi.Text);
+                        string[] split = lvi.Tag.ToString().Split(new[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                        // A play list tag holds just the url that setPlayUrl later resolves.
+                        lviPlay.Tag = split[1];
+                        lvPlayList.Items.Add(lviPlay);
+                    }
                 }
                 lvPlayList.EndUpdate();
             }
@@ -944,7 +949,12 @@ namespace PlayInternetAudiobook
                 DownFile df = dictDownFile[id];
                 df.CancelDownFile();
                 df = null;
-                dictDownFile.Remove(id);
+                // checkDownFile and updateDownFileState change the dictionary on their own
+                // threads, so every change takes its lock.
+                lock (dictDownFile)
+                {
+                    dictDownFile.Remove(id);
+                }
             }
             lvDownList.Items.Remove(lvi);
 
@@ -1228,7 +1238,10 @@ namespace PlayInternetAudiobook
                                     // The row goes first, so checkDownFile never sees it without its
                                     // download and starts it again.
                                     lvDownList.Items.Remove(lvi);
-                                    dictDownFile.Remove(id);
+                                    lock (dictDownFile)
+                                    {
+                                        dictDownFile.Remove(id);
+                                    }
                                     string strFile = SoftConfig.DownLoadCompleteFilePath;
                                     if (File.Exists(strFile) && chkPlayWmv.Checked)
                                     {
@@ -1306,25 +1319,36 @@ namespace PlayInternetAudiobook
         {
             while (true)
             {
-                // At most one new download is started per 500 ms pass, and only while fewer than
-                // numDownloadCount.Value are active.
-                if (lvDownList.Items.Count >= 1 && dictDownFile.Count < numDownloadCount.Value)
+                try
                 {
-                    for(int i=0;i<lvDownList.Items.Count;i++)
+                    // At most one new download is started per 500 ms pass, and only while fewer than
+                    // numDownloadCount.Value are active.
+                    if (lvDownList.Items.Count >= 1 && dictDownFile.Count < numDownloadCount.Value)
                     {
-                        ListViewItem lvi = lvDownList.Items[i];
-                        string[] split = lvi.Tag.ToString().Split(new[] {"|"}, StringSplitOptions.RemoveEmptyEntries);
-                        // The third tag field (the random id) is the dictionary key. An item
-                        // already in the dictionary is skipped, so each row is started once.
-                        if (!dictDownFile.ContainsKey(split[2]))
+                        for(int i=0;i<lvDownList.Items.Count;i++)
                         {
-                            // The DownFile arguments are the url, the target path DownPath/name,
-                            // the row text and the id, taken from the "url|name|id" tag.
-                            DownFile df = new DownFile(split[0],SoftConfig.DownPath + "/" +  split[1],lvi.Text,split[2]);
-                            dictDownFile.Add(split[2],df);                            
-                            break;
+                            ListViewItem lvi = lvDownList.Items[i];
+                            string[] split = lvi.Tag.ToString().Split(new[] {"|"}, StringSplitOptions.RemoveEmptyEntries);
+                            // The third tag field (the random id) is the dictionary key. An item
+                            // already in the dictionary is skipped, so each row is started once.
+                            if (!dictDownFile.ContainsKey(split[2]))
+                            {
+                                // The DownFile arguments are the url, the target path DownPath/name,
+                                // the row text and the id, taken from the "url|name|id" tag.
+                                DownFile df = new DownFile(split[0],SoftConfig.DownPath + "/" +  split[1],lvi.Text,split[2]);
+                                lock (dictDownFile)
+                                {
+                                    dictDownFile.Add(split[2],df);
+                                }
+                                break;
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    // A row removed by another thread during the pass ends only this pass.
+                    Log.ErrorLog("检查正在下载的文件数量错误：" + ex.Message);
                 }
                 Thread.Sleep(500);
             }

@@ -148,11 +148,12 @@ namespace PlayInternetAudiobook
             for (i = 0; i < codeCount; i++)
             {
                 irnd = rnd.Next();
-                // Digits come from even draws and uppercase letters from odd draws.
+                // Digits come from even draws and uppercase letters from odd draws. The rest of
+                // the draw, without its parity bit, picks the character.
                 if (irnd % 2 == 0)
-                    chr = (char)('0' + (char)(irnd % 10));
+                    chr = (char)('0' + (char)(irnd / 2 % 10));
                 else
-                    chr = (char)('A' + (char)(irnd % 26));
+                    chr = (char)('A' + (char)(irnd / 2 % 26));
                 str += chr;
             }
             return str;

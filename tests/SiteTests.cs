@@ -190,6 +190,9 @@ namespace PlayInternetAudiobook.Tests
                     {
                         dir = app.Dir;
                         ListView play = FillPlayList(app, "山海");
+                        // Adding the same episodes again keeps one row each, so the lists can be saved.
+                        app.Click("tsmiAddPlay_Click");
+                        Assert.Equal(3, play.Items.Count);
                         App.Answer("OK");
                         app.Click("tsmiPlayChoose_Click", app.Get<ToolStripMenuItem>("tsmiChooseAll"));
                         Assert.Equal(3, play.SelectedItems.Count);
@@ -237,6 +240,11 @@ namespace PlayInternetAudiobook.Tests
                         app.Call("checkApplicationUpdate");
                         Assert.Equal(new[] { "检测到有最新版本，是否下载？" }, App.Dialogs);
                         Assert.True(App.WaitFor(() => recorder.Calls("explorer.exe") == SoftConfig.ApplicationUpdateUrl));
+                    }
+                    using (new Site("2.0"))
+                    {
+                        // Compared part by part: 2.0 is newer than 1.10.
+                        Assert.True(CheckApplicationUpdate.NeedUpdate("1.10"));
                     }
                     using (new Site("1.0.0"))
                     {

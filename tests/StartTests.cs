@@ -14,7 +14,7 @@ namespace PlayInternetAudiobook.Tests
                 using (new Site())
                 using (App app = new App())
                 {
-                    // The update check compares the version with its dots removed, so it must be plain.
+                    // The update check reads the version as numbers and dots, so it must be plain.
                     string version = typeof(MainForm).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
                     Assert.Matches(@"^\d+(\.\d+)+$", version);
                     Assert.True(App.WaitFor(() => app.Form.Text.StartsWith("网络有声小说播放器 v" + version + " | ")));
