@@ -18,23 +18,23 @@ namespace PlayInternetAudiobook
             bool _result = false;
             try
             {
-                string _t = Url2Html.GetHtmlString(SoftConfig.ApplicationUpdateUrl, null, "UTF-8");
+                string _html = Url2Html.GetHtmlString(SoftConfig.ApplicationUpdateUrl, null, "UTF-8");
                 // An empty page means no update, so the method returns false.
-                if (_t == "")
+                if (_html == "")
                 {
                     _result = false;
                 }
                 else
                 {
-                    _t = SoftConfig.getTextFromHtml(_t);
-                    List<string> _vlist = SoftConfig.getDetailDataByRegex(SoftConfig.ApplicationUpdateVersionRegex, _t);
-                    if (_vlist.Count > 0)
+                    _html = SoftConfig.getTextFromHtml(_html);
+                    List<string> _versionList = SoftConfig.getDetailDataByRegex(SoftConfig.ApplicationUpdateVersionRegex, _html);
+                    if (_versionList.Count > 0)
                     {
                         // Versions are compared part by part as numbers, so "2.0" is newer than
                         // "1.10".
-                        Version _t1 = new Version(_vlist[0]);
-                        Version _t2 = new Version(version);
-                        _result = _t1 > _t2;
+                        Version _newVersion = new Version(_versionList[0]);
+                        Version _currentVersion = new Version(version);
+                        _result = _newVersion > _currentVersion;
                     }
                 }
             }
