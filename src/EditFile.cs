@@ -29,7 +29,7 @@ namespace PlayInternetAudiobook
                 }
                 // Append adds to the end of an existing file. Create truncates the file or starts
                 // a new one. WriteLine always adds a trailing newline.
-                fs = new FileStream(filePath, isAppend == true ? FileMode.Append : FileMode.Create);
+                fs = new FileStream(filePath, isAppend ? FileMode.Append : FileMode.Create);
 
                 sw = new StreamWriter(fs, Encoding.UTF8);
                 sw.WriteLine(context);

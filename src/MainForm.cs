@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Globalization;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
@@ -219,7 +218,7 @@ namespace PlayInternetAudiobook
             try
             {
                 // The trackbar value is in seconds, matching the Maximum set from the duration.
-                wmp.Ctlcontrols.currentPosition = double.Parse(tbProgress.Value.ToString(CultureInfo.InvariantCulture));
+                wmp.Ctlcontrols.currentPosition = tbProgress.Value;
             }
             catch (Exception ex)
             {
@@ -422,7 +421,7 @@ namespace PlayInternetAudiobook
                         tbProgress.Maximum = (int)duration;
                         // Playback percent: a position of 90 s in a 360 s episode gives 90 / 360 ×
                         // 100 = 25.
-                        pbPlay.Value = (int)((pos)/(duration)*100);
+                        pbPlay.Value = (int)(pos / duration * 100);
                         pbDown.Value = wmp.network.downloadProgress;
                         // The slider is copied to the player every second. That is why the value
                         // of 100 set at load takes effect.

@@ -138,10 +138,9 @@ namespace PlayInternetAudiobook
         {
             // Returns an empty string when codeCount is zero or negative.
             string str = string.Empty;
-            long num = DateTime.Now.Ticks;
             // The seed is the low 32 bits of the current tick count, so calls within the same tick
             // produce the same code.
-            Random rnd = new Random((int)(num & 0xffffffffL));
+            Random rnd = new Random((int)(DateTime.Now.Ticks & 0xffffffffL));
             int i;
             char chr;
             int irnd;
@@ -151,9 +150,9 @@ namespace PlayInternetAudiobook
                 // Digits come from even draws and uppercase letters from odd draws. The rest of
                 // the draw, without its parity bit, picks the character.
                 if (irnd % 2 == 0)
-                    chr = (char)('0' + (char)(irnd / 2 % 10));
+                    chr = (char)('0' + irnd / 2 % 10);
                 else
-                    chr = (char)('A' + (char)(irnd / 2 % 26));
+                    chr = (char)('A' + irnd / 2 % 26);
                 str += chr;
             }
             return str;
